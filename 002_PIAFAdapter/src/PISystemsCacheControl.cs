@@ -1,0 +1,8 @@
+namespace PIAF.Adapter
+{
+    public enum PISystemsCacheControl
+    {
+        SharedCache,
+        IndependentCache
+    }
+}
