@@ -75,7 +75,7 @@ namespace PIAF.Adapter
                 logger.LogMessage(
                     "Connection.Connection",
                     string.Format("Configuration loaded\n{0}", configuration),
-                    LogLevel.Config, LogOptions.UseConsole);
+                    LogLevel.Information, LogOptions.Force);
 
                 // IndependentCache gives this connection its own PISystems instance instead of the
                 // shared one, so server objects and their connection state are not shared with
@@ -101,7 +101,7 @@ namespace PIAF.Adapter
                     logger.LogMessage(
                         "Connection.Connection",
                         "Ignoring AF Server due to AFServerName setting being empty",
-                        LogLevel.Config);
+                        LogLevel.Information);
                 }
                 else
                 {
@@ -120,7 +120,7 @@ namespace PIAF.Adapter
                         logger.LogMessage(
                             "Connection.Connection",
                             "Connecting to AF Server using default credentials (current process user account)",
-                            LogLevel.Fine);
+                            LogLevel.Debug);
                         myAFServer.Connect();
                     }
                     else
@@ -128,14 +128,14 @@ namespace PIAF.Adapter
                         logger.LogMessage(
                             "Connection.Connection",
                             "Connecting to AF Server using network credentials, user account " + configuration.UserName,
-                            LogLevel.Fine);
+                            LogLevel.Debug);
                         myAFServer.Connect(new NetworkCredential(
                             configuration.UserName, configuration.Password));
                     }
                     logger.LogMessage(
                         "Connection.Connection",
                         "Connected to AF Server",
-                        LogLevel.Fine);
+                        LogLevel.Debug);
 
                     // A blank database name selects the server's default database; construction
                     // still fails if the server has none.
@@ -144,7 +144,7 @@ namespace PIAF.Adapter
                         logger.LogMessage(
                             "Connection.Connection",
                             "Blank AF Database Name, using default database",
-                            LogLevel.Config);
+                            LogLevel.Information);
 
                         myAFDatabase = myAFServer.Databases.DefaultDatabase;
                         if (myAFDatabase == null)
@@ -169,7 +169,7 @@ namespace PIAF.Adapter
                     logger.LogMessage(
                         "Connection.Connection",
                         "Ignoring PI Server due to PIServerName setting being empty",
-                        LogLevel.Config);
+                        LogLevel.Information);
                 }
                 else
                 {
@@ -190,7 +190,7 @@ namespace PIAF.Adapter
                         logger.LogMessage(
                             "Connection.Connection",
                             "Connecting to PI Server using default credentials (current process user account)",
-                            LogLevel.Fine);
+                            LogLevel.Debug);
                         // The false argument is passed to Connect when default credentials are
                         // used.
                         myPIServer.Connect(false);
@@ -200,7 +200,7 @@ namespace PIAF.Adapter
                         logger.LogMessage(
                             "Connection.Connection",
                             "Connecting to PI Server using network credentials, user account " + configuration.UserName,
-                            LogLevel.Fine);
+                            LogLevel.Debug);
                         // Explicit credentials are sent with Windows authentication, so UserName
                         // must be a Windows account, not a PI identity.
                         myPIServer.Connect(
@@ -210,7 +210,7 @@ namespace PIAF.Adapter
                     logger.LogMessage(
                         "Connection.Connection",
                         "Connected to PI Server",
-                        LogLevel.Fine);
+                        LogLevel.Debug);
                 }
 
                 // Add nodes
@@ -236,17 +236,17 @@ namespace PIAF.Adapter
                 logger.LogMessage(
                     "Connection.Connection",
                     string.Format("Initialization complete, elapsed time {0} ms", sw.ElapsedMilliseconds),
-                    LogLevel.Config);
+                    LogLevel.Information);
             }
             catch (Exception ex)
             {
-                // Any failure is logged at Severe, also to the console, then rethrown, so no
-                // half-built Connection is returned; a server connected before the failure is not
-                // disconnected here.
+                // Any failure is logged at Critical, with Force so that no level filter hides it,
+                // then rethrown, so no half-built Connection is returned; a server connected before
+                // the failure is not disconnected here.
                 logger.LogMessage(
                     "Connection.Connection",
                     "Error: " + ex.Message,
-                    LogLevel.Severe, LogOptions.UseConsole);
+                    LogLevel.Critical, LogOptions.Force);
                 throw;
             }
         }
@@ -274,7 +274,7 @@ namespace PIAF.Adapter
                     logger.LogMessage(
                         "Connection.Dispose",
                         "Closing connection",
-                        LogLevel.Fine);
+                        LogLevel.Debug);
 
                     // The PI Server is disconnected before the AF Server, the reverse of the
                     // connect order.
@@ -293,7 +293,7 @@ namespace PIAF.Adapter
                     logger.LogMessage(
                         "Connection.Dispose",
                         string.Format("Connection closed, elapsed time {0} ms", sw.ElapsedMilliseconds),
-                        LogLevel.Config);
+                        LogLevel.Information);
                 }
 
                 isDisposed = true;
@@ -622,7 +622,7 @@ namespace PIAF.Adapter
                     logger.LogMessage(
                         "Connection.Connection",
                         "Ignoring elements due to ElementCategory setting being empty",
-                        LogLevel.Config);
+                        LogLevel.Information);
                 }
                 else if (categoryName == "*")
                 {
@@ -630,7 +630,7 @@ namespace PIAF.Adapter
                     logger.LogMessage(
                         "Connection.Connection",
                         "Searching for elements with " + categoryName + " category",
-                        LogLevel.Fine);
+                        LogLevel.Debug);
                     // Searches the whole hierarchy from the database root, sorted by name
                     // descending, returning at most MaxQueryElements results from offset 0;
                     // totalCount holds the number of matches.
@@ -648,7 +648,7 @@ namespace PIAF.Adapter
                     logger.LogMessage(
                         "Connection.Connection",
                         string.Format("Found {0} elements with {1} category", elements.Count, categoryName),
-                        LogLevel.Config);
+                        LogLevel.Information);
                     // Hitting exactly the limit is taken as a sign of truncation, so the warning
                     // also fires when the match count equals the limit.
                     if (elements.Count == configuration.MaxQueryElements)
@@ -685,7 +685,7 @@ namespace PIAF.Adapter
                             logger.LogMessage(
                                 "Connection.Connection",
                                 "Searching for elements with " + categoryNameItem + " category",
-                                LogLevel.Fine);
+                                LogLevel.Debug);
                             var elements = AFElement.FindElementsByCategory(
                                 myAFDatabase,
                                 startElement,
@@ -699,7 +699,7 @@ namespace PIAF.Adapter
                             logger.LogMessage(
                                 "Connection.Connection",
                                 string.Format("Found {0} elements with {1} category", elements.Count, categoryNameItem),
-                                LogLevel.Config);
+                                LogLevel.Information);
                             if (elements.Count == configuration.MaxQueryElements)
                             {
                                 logger.LogMessage(

@@ -40,10 +40,10 @@ namespace PIAF.Adapter
         /// <returns>True if the message should be logged; otherwise, false.</returns>
         public bool ShouldLog(PIAF.Base.LogLevel logLevel, PIAF.Base.LogOptions logOptions)
         {
-            // UseConsole messages are written regardless of level, and with no configuration every
+            // Force messages are written regardless of level, and with no configuration every
             // message is written; otherwise a message is written only when its level is at or
             // below the configured level.
-            return (((logOptions & PIAF.Base.LogOptions.UseConsole) == PIAF.Base.LogOptions.UseConsole) ||
+            return (((logOptions & PIAF.Base.LogOptions.Force) == PIAF.Base.LogOptions.Force) ||
                 (configuration == null) || (logLevel <= configuration.LogLevel));
         }
 

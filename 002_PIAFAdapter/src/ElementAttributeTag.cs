@@ -64,11 +64,11 @@ namespace PIAF.Adapter
         /// <param name="logger">The logger.</param>
         public void ReadCurrentData(IList<KeyValuePair<ITag, int>> tags, object[] data, ILogger logger)
         {
-            if (logger.ShouldLog(LogLevel.Fine))
+            if (logger.ShouldLog(LogLevel.Debug))
             {
                 StringBuilder sb = new StringBuilder();
                 sb.Append("tags: " + string.Join(", ", tags.Select(tag => tag.Key.Name)) + "\n");
-                logger.LogMessage("ElementAttributeTagIO.ReadCurrentData", sb.ToString(), LogLevel.Fine);
+                logger.LogMessage("ElementAttributeTagIO.ReadCurrentData", sb.ToString(), LogLevel.Debug);
             }
 
             // The attribute list follows the order of tags, and the index stored with each tag
@@ -90,14 +90,14 @@ namespace PIAF.Adapter
         {
             var attributeList = ToAttributeList(tags);
 
-            if (logger.ShouldLog(LogLevel.Fine))
+            if (logger.ShouldLog(LogLevel.Debug))
             {
                 StringBuilder sb = new StringBuilder();
                 sb.Append("tags: " + string.Join(", ", tags.Select(tag => tag.Key.Name)) + "\n");
                 sb.Append(string.Format("begin: {0}\n", begin));
                 sb.Append(string.Format("interval: {0}\n", interval));
                 sb.Append(string.Format("count: {0}\n", data.Length));
-                logger.LogMessage("ElementAttributeTagIO.ReadHistoricalData", sb.ToString(), LogLevel.Fine);
+                logger.LogMessage("ElementAttributeTagIO.ReadHistoricalData", sb.ToString(), LogLevel.Debug);
             }
 
             AFValueHelper valueHelper = new AFValueHelper(logger);
@@ -123,13 +123,13 @@ namespace PIAF.Adapter
         public void ReadBatchData(IList<KeyValuePair<ITag, int>> tags, object[] data, string batchId, DateTime hint, ILogger logger)
         {
             // Batch reads only log their arguments; data is left untouched.
-            if (logger.ShouldLog(LogLevel.Fine))
+            if (logger.ShouldLog(LogLevel.Debug))
             {
                 StringBuilder sb = new StringBuilder();
                 sb.Append("tags: " + string.Join(", ", tags.Select(tag => tag.Key.Name)) + "\n");
                 sb.Append("batchId: " + batchId + "\n");
                 sb.Append(string.Format("hint: {0}\n", hint));
-                logger.LogMessage("ElementAttributeTagIO.ReadBatchData", sb.ToString(), LogLevel.Fine);
+                logger.LogMessage("ElementAttributeTagIO.ReadBatchData", sb.ToString(), LogLevel.Debug);
             }
         }
 
@@ -144,13 +144,13 @@ namespace PIAF.Adapter
         public void ReadDiscreteData(IList<KeyValuePair<ITag, int>> tags, object[][] data, string batchId, DateTime hint, ILogger logger)
         {
             // Discrete reads only log their arguments; data is left untouched.
-            if (logger.ShouldLog(LogLevel.Fine))
+            if (logger.ShouldLog(LogLevel.Debug))
             {
                 StringBuilder sb = new StringBuilder();
                 sb.Append("tags: " + string.Join(", ", tags.Select(tag => tag.Key.Name)) + "\n");
                 sb.Append("batchId: " + batchId + "\n");
                 sb.Append(string.Format("hint: {0}\n", hint));
-                logger.LogMessage("ElementAttributeTagIO.ReadDiscreteData", sb.ToString(), LogLevel.Fine);
+                logger.LogMessage("ElementAttributeTagIO.ReadDiscreteData", sb.ToString(), LogLevel.Debug);
             }
         }
 

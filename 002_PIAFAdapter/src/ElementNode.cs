@@ -26,7 +26,7 @@ namespace PIAF.Adapter
             // Tags are added here, before the node is attached to a parent, because Node.AddNode
             // sorts a child's tags when it is added.
             var count = EnumerateAttributes(element.Attributes, attributeControl);
-            logger.LogMessage("ElementNode.ElementNode", $"Added {element.Name} element with {count} child attributes", LogLevel.Trace);
+            logger.LogMessage("ElementNode.ElementNode", $"Added {element.Name} element with {count} child attributes", LogLevel.Debug);
         }
 
         public override IList<BatchInfo> GetActiveBatches(DateTime begin, DateTime end)

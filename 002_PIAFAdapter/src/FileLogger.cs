@@ -22,10 +22,10 @@ namespace PIAF.Adapter
 
         public bool ShouldLog(LogLevel logLevel, LogOptions logOptions)
         {
-            // The Always option bypasses the level check. With no configuration everything is
+            // The Force option bypasses the level check. With no configuration everything is
             // logged. Otherwise a message passes when its level is at or below the configured
             // level.
-            return (logOptions & LogOptions.Always) == LogOptions.Always || configuration == null || logLevel <= configuration.LogLevel;
+            return (logOptions & LogOptions.Force) == LogOptions.Force || configuration == null || logLevel <= configuration.LogLevel;
         }
 
         public bool ShouldLog(LogLevel logLevel)

@@ -17,11 +17,11 @@ namespace PIAF.Adapter
 
         public void ReadCurrentData(IList<KeyValuePair<ITag, int>> tags, object[] data, ILogger logger)
         {
-            if (logger.ShouldLog(LogLevel.VERBOSE))
+            if (logger.ShouldLog(LogLevel.Debug))
             {
                 StringBuilder stringBuilder = new StringBuilder();
                 stringBuilder.Append("tags: " + string.Join(", ", tags.Select(tag => tag.Key.Name)) + "\n");
-                logger.LogMessage(nameof(PIPointTagIO)+ "." +nameof(ReadCurrentData), stringBuilder.ToString(), LogLevel.VERBOSE);
+                logger.LogMessage(nameof(PIPointTagIO)+ "." +nameof(ReadCurrentData), stringBuilder.ToString(), LogLevel.Debug);
             }
 
             var piPointList = ToPIPointList(tags);
@@ -44,14 +44,14 @@ namespace PIAF.Adapter
         public void ReadHistoricalData(IList<KeyValuePair<ITag, int>> tags, object[][] data,
             DateTime begin, TimeSpan interval, ILogger logger)
         {
-            if (logger.ShouldLog(LogLevel.VERBOSE))
+            if (logger.ShouldLog(LogLevel.Debug))
             {
                 var stringBuilder = new StringBuilder();
                 stringBuilder.Append("tags: " + string.Join(", ", tags.Select(tag => tag.Key.Name)) + "\n");
                 stringBuilder.Append(string.Format("begin: {0}\n", begin));
                 stringBuilder.Append(string.Format("interval: {0}\n", interval));
                 stringBuilder.Append(string.Format("count: {0}\n", data.Length));
-                logger.LogMessage(nameof(PIPointTagIO) + "." + nameof(ReadHistoricalData), stringBuilder.ToString(), LogLevel.VERBOSE);
+                logger.LogMessage(nameof(PIPointTagIO) + "." + nameof(ReadHistoricalData), stringBuilder.ToString(), LogLevel.Debug);
             }
 
             var piPointList = ToPIPointList(tags);
@@ -90,13 +90,13 @@ namespace PIAF.Adapter
         /// <param name="hint"></param>
         public void ReadBatchData(IList<KeyValuePair<ITag, int>> tags, object[] data, string batchId, DateTime hint, ILogger logger)
         {
-            if (logger.ShouldLog(LogLevel.VERBOSE))
+            if (logger.ShouldLog(LogLevel.Debug))
             {
                 var stringBuilder = new StringBuilder();
                 stringBuilder.Append("tags: " + string.Join(", ", tags.Select(tag => tag.Key.Name)) + "\n");
                 stringBuilder.Append("batchId: " + batchId + "\n");
                 stringBuilder.Append(string.Format("hint: {0}\n", hint));
-                logger.LogMessage(nameof(PIPointTagIO) + "." + nameof(ReadBatchData), stringBuilder.ToString(), LogLevel.VERBOSE);
+                logger.LogMessage(nameof(PIPointTagIO) + "." + nameof(ReadBatchData), stringBuilder.ToString(), LogLevel.Debug);
             }
             
             var piPointList = ToPIPointList(tags);
@@ -114,13 +114,13 @@ namespace PIAF.Adapter
         /// <param name="hint"></param>
         public void ReadDiscreteData(IList<KeyValuePair<ITag, int>> tags, object[][] data, string batchId, DateTime hint, ILogger logger)
         {
-            if (logger.ShouldLog(LogLevel.VERBOSE))
+            if (logger.ShouldLog(LogLevel.Debug))
             {
                 var stringBuilder = new StringBuilder();
                 stringBuilder.Append("tags: " + string.Join(", ", tags.Select(tag => tag.Key.Name)) + "\n");
                 stringBuilder.Append("batchId: " + batchId + "\n");
                 stringBuilder.Append(string.Format("hint: {0}\n", hint));
-                logger.LogMessage(nameof(PIPointTagIO) + "." + nameof(ReadDiscreteData), stringBuilder.ToString(), LogLevel.VERBOSE);
+                logger.LogMessage(nameof(PIPointTagIO) + "." + nameof(ReadDiscreteData), stringBuilder.ToString(), LogLevel.Debug);
             }
         }
 

@@ -13,14 +13,14 @@ namespace PIAF.Adapter
             this.logger = logger;
             this.server = server;
 
-            logger.LogMessage(nameof(PointsNode) + "." + nameof(PointsNode), "Searching for PIPoints", LogLevel.VERBOSE);
+            logger.LogMessage(nameof(PointsNode) + "." + nameof(PointsNode), "Searching for PIPoints", LogLevel.Debug);
             var count = 0;
             foreach (var point in PIPoint.FindPIPoints(server, "*", null, null))
             {
                 AddTag(new PIPointTag(point));
                 count++;
             }
-            logger.LogMessage(nameof(PointsNode) + "." + nameof(PointsNode), $"Found {count} points", LogLevel.INFO);
+            logger.LogMessage(nameof(PointsNode) + "." + nameof(PointsNode), $"Found {count} points", LogLevel.Information);
         }
     }
 }
