@@ -22,13 +22,11 @@ namespace OSIsoft.AF
     public abstract class AFObject
     {
         public string Name { get; internal set; }
-
-        public override string ToString() => Name;
     }
 
     public class AFCollection<T> : Collection<T>
     {
-        public AFCollection() { }
+        internal AFCollection() { }
 
         internal AFCollection(IEnumerable<T> items) : base(items.ToList()) { }
     }
@@ -79,11 +77,9 @@ namespace OSIsoft.AF
                 Add(system);
         }
 
-        public string ApplicationIdentity { get; private set; }
-
+        /// <summary>The stand-in's servers accept any application identity.</summary>
         public void SetApplicationIdentity(string identity)
         {
-            ApplicationIdentity = identity;
         }
     }
 

@@ -16,8 +16,6 @@ namespace OSIsoft.AF.EventFrame
 
     public class AFEventFrame : AFObject
     {
-        internal AFDatabase Database { get; set; }
-
         public AFTime StartTime { get; internal set; }
 
         /// <summary>AFTime.MaxValue while the event frame is open.</summary>

@@ -28,11 +28,11 @@ namespace OSIsoft.AF.Search
             Value = value;
         }
 
-        public AFAttributeTemplate AttributeTemplate { get; }
+        internal AFAttributeTemplate AttributeTemplate { get; }
 
-        public AFSearchOperator Operator { get; }
+        internal AFSearchOperator Operator { get; }
 
-        public object Value { get; }
+        internal object Value { get; }
 
         /// <summary>Numbers compare as numbers, anything else as text without regard to case.</summary>
         internal bool IsMatch(object value)

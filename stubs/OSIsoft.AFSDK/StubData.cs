@@ -132,7 +132,6 @@ namespace OSIsoft.AF
                 var frame = new AFEventFrame
                 {
                     Name = (string)frameElement.Attribute("Name"),
-                    Database = database,
                     StartTime = ParseTime(frameElement, "StartTime"),
                     Template = database.ElementTemplates[(string)frameElement.Attribute("Template") ?? ""],
                 };

@@ -34,8 +34,6 @@ namespace OSIsoft.AF.Time
 
         public int CompareTo(AFTime other) => UtcTime.CompareTo(other.UtcTime);
 
-        public override string ToString() => UtcTime.ToString("o", CultureInfo.InvariantCulture);
-
         /// <summary>
         /// An AFTime, a DateTime, or a time text: "*" is now, "*+1m" or "*-2h" now plus or minus an
         /// offset in s, m, h or d, anything else an absolute time.
