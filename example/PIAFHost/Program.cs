@@ -165,7 +165,7 @@ namespace PIAF.Host
             form.Controls.Add(grid);
             form.Controls.Add(buttons);
             form.CancelButton = cancel;
-            Application.Run(form);
+            form.ShowDialog();
         }
 
         private static void Index(IEnumerable<INode> children, string prefix)
