@@ -51,7 +51,7 @@ namespace PIAF.Adapter
 
         public class Attribute
         {
-            private Attribute()
+            public Attribute()
             {
                 AttributePath = "Attribute";
                 Operator = AFSearchOperator.Equal;

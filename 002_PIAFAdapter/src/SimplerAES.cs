@@ -29,12 +29,20 @@ namespace PIAF.Adapter
 
         public byte[] Encrypt(byte[] buffer)
         {
-            return Transform(buffer, new AesCryptoServiceProvider().CreateEncryptor(key, vector));
+            using (var aes = new AesCryptoServiceProvider())
+            using (var transform = aes.CreateEncryptor(key, vector))
+            {
+                return Transform(buffer, transform);
+            }
         }
 
         public byte[] Decrypt(byte[] buffer)
         {
-            return Transform(buffer, new AesCryptoServiceProvider().CreateDecryptor(key, vector));
+            using (var aes = new AesCryptoServiceProvider())
+            using (var transform = aes.CreateDecryptor(key, vector))
+            {
+                return Transform(buffer, transform);
+            }
         }
 
         private byte[] Transform(byte[] buffer, ICryptoTransform transform)

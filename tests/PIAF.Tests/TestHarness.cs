@@ -97,14 +97,9 @@ namespace PIAF.Tests
             return new Connection(Name);
         }
 
-        /// <summary>An attribute condition; its constructor is private, as the collection editor makes it.</summary>
         public static EventFrameFilterByAttribute.Attribute Condition(string path, OSIsoft.AF.Search.AFSearchOperator op, string value)
         {
-            var condition = (EventFrameFilterByAttribute.Attribute)Activator.CreateInstance(typeof(EventFrameFilterByAttribute.Attribute), true);
-            condition.AttributePath = path;
-            condition.Operator = op;
-            condition.CompareValue = value;
-            return condition;
+            return new EventFrameFilterByAttribute.Attribute { AttributePath = path, Operator = op, CompareValue = value };
         }
 
         /// <summary>A node by its path of node names joined by '/'.</summary>
