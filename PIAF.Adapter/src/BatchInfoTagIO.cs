@@ -71,8 +71,8 @@ namespace PIAF.Adapter
             {
                 foreach (var tag in tags)
                 {
-                    var tag2 = (BatchInfoTag)tag.Key;
-                    var node = tag2.Node;
+                    var batchInfoTag = (BatchInfoTag)tag.Key;
+                    var node = batchInfoTag.Node;
                     if (node == null)
                         continue;
                     if (!nodeDict.ContainsKey(node))
@@ -87,8 +87,8 @@ namespace PIAF.Adapter
 
             public object GetValue(ITag tag, DateTime time)
             {
-                var tag2 = (BatchInfoTag)tag;
-                EventFrameNode node = tag2.Node;
+                var batchInfoTag = (BatchInfoTag)tag;
+                EventFrameNode node = batchInfoTag.Node;
                 List<BatchInfo> batchInfos;
                 if (node != null && nodeDict.TryGetValue(node, out batchInfos) && batchInfos?.Count > 0)
                 {
@@ -104,7 +104,7 @@ namespace PIAF.Adapter
                         // An end that is unset (zero ticks) or MaxValue is treated as still
                         // running, so such a batch covers any later time.
                         if (batchInfo.end.Ticks <= 0 || batchInfo.end == DateTime.MaxValue || time <= batchInfo.end)
-                            return tag2.SelectValue(batchInfo, time);
+                            return batchInfoTag.SelectValue(batchInfo, time);
                     }
                 }
 

@@ -109,12 +109,12 @@ namespace PIAF.Adapter
             {
                 // Newlines in the message are replaced with this separator; with both set to "\n"
                 // the text is unchanged.
-                string crlf = "\n";
+                string newLine = "\n";
                 // Argument 0 is the line separator; the header is ISO 8601 local time with offset,
                 // managed thread id, level and context, followed by the message and a dashed
                 // separator line.
                 Console.WriteLine("[{1:O}] [TID:{2}] [{3}] [{4}]{0}{5}{0}------------------------------",
-                    crlf, DateTimeOffset.Now, Thread.CurrentThread.ManagedThreadId, logLevel, context, message.Replace("\n", crlf));
+                    newLine, DateTimeOffset.Now, Thread.CurrentThread.ManagedThreadId, logLevel, context, message.Replace("\n", newLine));
             }
             catch (Exception)
             {

@@ -74,8 +74,8 @@ namespace PIAF.Adapter
             // The attribute list follows the order of tags, and the index stored with each tag
             // selects the slot in data where its value goes.
             var attributeList = ToAttributeList(tags);
-            AFValueHelper tagHelper = new AFValueHelper(logger);
-            tagHelper.ToSimApiObjectArray(attributeList.GetValue(), tags, data);
+            AFValueHelper valueHelper = new AFValueHelper(logger);
+            valueHelper.ToSimApiObjectArray(attributeList.GetValue(), tags, data);
         }
 
         /// <summary>

@@ -25,8 +25,8 @@ namespace PIAF.Adapter
             }
 
             var piPointList = ToPIPointList(tags);
-            var sdk = new AFValueHelper(logger);
-            sdk.ToSimApiObjectArray(piPointList.CurrentValue(), tags, data);
+            var valueHelper = new AFValueHelper(logger);
+            valueHelper.ToSimApiObjectArray(piPointList.CurrentValue(), tags, data);
         }
 
 
@@ -55,11 +55,11 @@ namespace PIAF.Adapter
             }
 
             var piPointList = ToPIPointList(tags);
-            var sdk = new AFValueHelper(logger);
+            var valueHelper = new AFValueHelper(logger);
 
             if (data.Length == 1)
             {
-                sdk.ToSimApiObjectArray(piPointList.InterpolatedValue(begin), tags, data[0]);
+                valueHelper.ToSimApiObjectArray(piPointList.InterpolatedValue(begin), tags, data[0]);
             }
             else
             {
@@ -72,7 +72,7 @@ namespace PIAF.Adapter
                     var i = 0;
                     foreach (var value in histValues)
                     {
-                        data[i++][tags[j].Value] = sdk.ToSimApiObject(value);
+                        data[i++][tags[j].Value] = valueHelper.ToSimApiObject(value);
                     }
 
                     j++;
@@ -100,8 +100,8 @@ namespace PIAF.Adapter
             }
             
             var piPointList = ToPIPointList(tags);
-            var sdk = new AFValueHelper(logger);
-            sdk.ToSimApiObjectArray(piPointList.InterpolatedValue(hint), tags, data);
+            var valueHelper = new AFValueHelper(logger);
+            valueHelper.ToSimApiObjectArray(piPointList.InterpolatedValue(hint), tags, data);
         }
 
 
