@@ -22,7 +22,7 @@ namespace PIAF.Adapter
         /// </summary>
         public object ToSimApiObject(AFValue value)
         {
-            if (value == default(AFValue) || !value.IsGood || value.Value == null)
+            if (value == null || !value.IsGood || value.Value == null)
                 return null;
 
             switch (value.ValueTypeCode)

@@ -22,8 +22,8 @@ namespace PIAF.Adapter
         public override object SelectValue(BatchInfo batchInfo, DateTime time)
         {
             return string.IsNullOrEmpty(batchInfo.name) 
-                ? (object) null
-                : (object) (scale * (time - batchInfo.begin).TotalSeconds);
+                ? null
+                : (object)(scale * (time - batchInfo.begin).TotalSeconds);
         }
     }
 }

@@ -46,7 +46,7 @@ namespace PIAF.Adapter
                         string logFile = Misc.GetLogFilePath(configuration?.Name);
                         // LogMaxSize is in MiB. Without a configuration the default of 10 gives
                         // 10,485,760 bytes. Zero turns rotation off.
-                        ulong maxSize = (ulong)((configuration != null ? configuration.LogMaxSize : 10L) * 1024L * 1024L);
+                        ulong maxSize = (configuration != null ? configuration.LogMaxSize : 10L) * 1024L * 1024L;
 
                         // Create a backup file if it exceeds the maximum size
                         try

@@ -196,13 +196,11 @@ namespace PIAF.Adapter
                         }
                         else if (o is float)
                         {
-                            var val = (float)o;
-                            return new AFValue(val, time);
+                            return new AFValue(o, time);
                         }
                         else if (o is double)
                         {
-                            var val = (double)o;
-                            return new AFValue(val, time);
+                            return new AFValue(o, time);
                         }
                         return null;
                     }

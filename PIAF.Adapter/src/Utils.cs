@@ -7,8 +7,8 @@ namespace PIAF.Adapter
         {
             if (timeUnix >= 0)
             {
-                DateTime dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                return dtDateTime.AddTicks(timeUnix * TimeSpan.TicksPerSecond);
+                DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                return unixEpoch.AddTicks(timeUnix * TimeSpan.TicksPerSecond);
             }
             else
             {
@@ -21,9 +21,8 @@ namespace PIAF.Adapter
             if (timeManaged.Ticks > 0 && timeManaged != DateTime.MaxValue)
             {
                 DateTime time = timeManaged.ToUniversalTime();
-                DateTime dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                long secs = (time - dtDateTime).Ticks / TimeSpan.TicksPerSecond;
-                return secs;
+                DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                return (time - unixEpoch).Ticks / TimeSpan.TicksPerSecond;
             }
             else
             {
