@@ -505,7 +505,7 @@ namespace PIAF.Adapter
         /// <param name="logLevel">The log level to test.</param>
         /// <param name="logOptions">The options for testing.</param>
         /// <returns>True if the message should be logged; otherwise, false.</returns>
-        public bool ShouldLog(PIAF.Base.LogLevel logLevel, PIAF.Base.LogOptions logOptions)
+        public bool ShouldLog(LogLevel logLevel, LogOptions logOptions)
         {
             return logger.ShouldLog(logLevel, logOptions);
         }
@@ -515,7 +515,7 @@ namespace PIAF.Adapter
         /// </summary>
         /// <param name="logLevel">The log level to test.</param>
         /// <returns>True if the message should be logged, false otherwise.</returns>
-        public bool ShouldLog(PIAF.Base.LogLevel logLevel)
+        public bool ShouldLog(LogLevel logLevel)
         {
             return logger.ShouldLog(logLevel);
         }
@@ -527,7 +527,7 @@ namespace PIAF.Adapter
         /// <param name="message">The message to log.</param>
         /// <param name="logLevel">The log level of the message.</param>
         /// <param name="logOptions">The message options.</param>
-        public void LogMessage(string context, string message, PIAF.Base.LogLevel logLevel, PIAF.Base.LogOptions logOptions)
+        public void LogMessage(string context, string message, LogLevel logLevel, LogOptions logOptions)
         {
             logger.LogMessage(context, message, logLevel, logOptions);
         }
@@ -538,7 +538,7 @@ namespace PIAF.Adapter
         /// <param name="context">The event context.</param>
         /// <param name="message">The message to log.</param>
         /// <param name="logLevel">The log level of the message.</param>
-        public void LogMessage(string context, string message, PIAF.Base.LogLevel logLevel)
+        public void LogMessage(string context, string message, LogLevel logLevel)
         {
             logger.LogMessage(context, message, logLevel);
         }
@@ -550,10 +550,10 @@ namespace PIAF.Adapter
         /// </summary>
         /// <param name="tags">The tags to group.</param>
         /// <returns>The grouped tags.</returns>
-        private static IDictionary<PIAF.Base.ITagIO, IList<KeyValuePair<PIAF.Base.ITag, int>>> GetTagIOs(PIAF.Base.ITag[] tags)
+        private static IDictionary<ITagIO, IList<KeyValuePair<ITag, int>>> GetTagIOs(ITag[] tags)
         {
-            Dictionary<PIAF.Base.ITagIO, IList<KeyValuePair<PIAF.Base.ITag, int>>> res =
-                new Dictionary<PIAF.Base.ITagIO, IList<KeyValuePair<PIAF.Base.ITag, int>>>();
+            Dictionary<ITagIO, IList<KeyValuePair<ITag, int>>> res =
+                new Dictionary<ITagIO, IList<KeyValuePair<ITag, int>>>();
             // Order within each list follows the input array, and a tag listed twice appears twice
             // with both indexes.
             for (int i = 0; i < tags.Length; ++i)
@@ -562,13 +562,13 @@ namespace PIAF.Adapter
                 var tagIO = tag.TagIO;
                 if (tagIO != null)
                 {
-                    IList<KeyValuePair<PIAF.Base.ITag, int>> list;
+                    IList<KeyValuePair<ITag, int>> list;
                     if (!res.TryGetValue(tagIO, out list))
                     {
-                        list = new List<KeyValuePair<PIAF.Base.ITag, int>>();
+                        list = new List<KeyValuePair<ITag, int>>();
                         res.Add(tagIO, list);
                     }
-                    list.Add(new KeyValuePair<PIAF.Base.ITag, int>(tag, i));
+                    list.Add(new KeyValuePair<ITag, int>(tag, i));
                 }
             }
             return res;

@@ -38,12 +38,12 @@ namespace PIAF.Adapter
         /// <param name="logLevel">The log level to test.</param>
         /// <param name="logOptions">The options for testing.</param>
         /// <returns>True if the message should be logged; otherwise, false.</returns>
-        public bool ShouldLog(PIAF.Base.LogLevel logLevel, PIAF.Base.LogOptions logOptions)
+        public bool ShouldLog(LogLevel logLevel, LogOptions logOptions)
         {
             // Force messages are written regardless of level, and with no configuration every
             // message is written; otherwise a message is written only when its level is at or
             // below the configured level.
-            return (((logOptions & PIAF.Base.LogOptions.Force) == PIAF.Base.LogOptions.Force) ||
+            return (((logOptions & LogOptions.Force) == LogOptions.Force) ||
                 (configuration == null) || (logLevel <= configuration.LogLevel));
         }
 
@@ -52,9 +52,9 @@ namespace PIAF.Adapter
         /// </summary>
         /// <param name="logLevel">The log level to test.</param>
         /// <returns>True if the message should be logged, false otherwise.</returns>
-        public bool ShouldLog(PIAF.Base.LogLevel logLevel)
+        public bool ShouldLog(LogLevel logLevel)
         {
-            return ShouldLog(logLevel, PIAF.Base.LogOptions.None);
+            return ShouldLog(logLevel, LogOptions.None);
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace PIAF.Adapter
         /// <param name="message">The message to log.</param>
         /// <param name="logLevel">The log level of the message.</param>
         /// <param name="logOptions">The message options.</param>
-        public void LogMessage(string context, string message, PIAF.Base.LogLevel logLevel, PIAF.Base.LogOptions logOptions)
+        public void LogMessage(string context, string message, LogLevel logLevel, LogOptions logOptions)
         {
             try
             {
@@ -90,9 +90,9 @@ namespace PIAF.Adapter
         /// <param name="context">The event context.</param>
         /// <param name="message">The message to log.</param>
         /// <param name="logLevel">The log level of the message.</param>
-        public void LogMessage(string context, string message, PIAF.Base.LogLevel logLevel)
+        public void LogMessage(string context, string message, LogLevel logLevel)
         {
-            LogMessage(context, message, logLevel, PIAF.Base.LogOptions.None);
+            LogMessage(context, message, logLevel, LogOptions.None);
         }
 
         #endregion
@@ -103,7 +103,7 @@ namespace PIAF.Adapter
         /// <param name="context">The event context.</param>
         /// <param name="message">The message to log.</param>
         /// <param name="logLevel">The log level of the message.</param>
-        private static void WriteLogMessage(string context, string message, PIAF.Base.LogLevel logLevel)
+        private static void WriteLogMessage(string context, string message, LogLevel logLevel)
         {
             try
             {

@@ -1,6 +1,8 @@
 using OSIsoft.AF;
 using OSIsoft.AF.Asset;
+using OSIsoft.AF.EventFrame;
 using OSIsoft.AF.PI;
+using OSIsoft.AF.Time;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -89,17 +91,17 @@ namespace PIAF.Adapter
             return count;
         }
 
-        private OSIsoft.AF.AFNamedCollectionList<OSIsoft.AF.EventFrame.AFEventFrame> GetEventFrames(string nameFilter, DateTime startTime, DateTime endTime)
+        private AFNamedCollectionList<AFEventFrame> GetEventFrames(string nameFilter, DateTime startTime, DateTime endTime)
         {
             try
             {
                 // DateTime.MaxValue stands for an open end, so it is replaced by the configured
                 // future placeholder instead of being converted to AFTime.
-                object searchEndTime = endTime == DateTime.MaxValue ? (object)Configuration.EventFrameSearchFutureEndTimePlaceholder : new OSIsoft.AF.Time.AFTime(endTime);
+                object searchEndTime = endTime == DateTime.MaxValue ? (object)Configuration.EventFrameSearchFutureEndTimePlaceholder : new AFTime(endTime);
                 // Overlapped mode returns frames that overlap the interval, not only those inside
                 // it. Results are sorted by end time, ascending, starting at index 0, and capped
                 // at MaxQueryEventFrames.
-                var eventFrames = element.GetEventFrames(AFSearchMode.Overlapped, new OSIsoft.AF.Time.AFTime(startTime), searchEndTime, nameFilter, null, null, AFSortField.EndTime, AFSortOrder.Ascending, 0, MaxQueryEventFrames);
+                var eventFrames = element.GetEventFrames(AFSearchMode.Overlapped, new AFTime(startTime), searchEndTime, nameFilter, null, null, AFSortField.EndTime, AFSortOrder.Ascending, 0, MaxQueryEventFrames);
                 // A result that exactly fills the cap may have been cut short, so it is only
                 // warned about.
                 if (eventFrames.Count == MaxQueryEventFrames)

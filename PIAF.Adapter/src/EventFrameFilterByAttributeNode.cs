@@ -89,7 +89,7 @@ namespace PIAF.Adapter
             return EventFramesToBatchInfo(GetEventFrames(batchId, hint, DateTime.MaxValue));
         }
 
-        private OSIsoft.AF.AFNamedCollectionList<OSIsoft.AF.EventFrame.AFEventFrame> GetEventFrames(string nameFilter, DateTime startTime, DateTime endTime)
+        private AFNamedCollectionList<AFEventFrame> GetEventFrames(string nameFilter, DateTime startTime, DateTime endTime)
         {
             try
             {
